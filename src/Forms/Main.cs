@@ -307,7 +307,7 @@ namespace OctpassInputIgnore.Forms
         {
             // The setting is read again on every tick. When it is turned off, prompts are hidden
             // and every hook is released, but the timer keeps ticking and picks things up again
-            // once the value returns to 1.
+            // once the value returns to 1: beforeState is reset, so that tick sets the hooks again.
             int removeToLock = Registory.GetRemoveToLock( );
             if ( removeToLock != 1 )
             {
@@ -317,6 +317,7 @@ namespace OctpassInputIgnore.Forms
                 KeyboardHook.Stop( );
                 KeyboardHookForPINWait.Stop( );
                 MouseHook.Stop( );
+                beforeState = InputMonitoringState.Initialize;
 
                 return;
             }
