@@ -56,7 +56,6 @@ namespace OctpassInputIgnore.Forms
             this.ShowInTaskbar = false;
             this.Text = "PIN認証";
             this.TopMost = true;
-            this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
             this.ResumeLayout( false );
             this.PerformLayout( );
         }

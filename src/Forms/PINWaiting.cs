@@ -20,6 +20,7 @@ namespace OctpassInputIgnore.Forms
             base.OnVisibleChanged( e );
             if ( Visible )
             {
+                Bounds = Screen.PrimaryScreen.Bounds;
                 Activate( );
                 txtPIN.Focus( );
             }
