@@ -2,7 +2,7 @@
  * Stand-in for Windows' user32.dll (input hooks) and wtsapi32.dll (session notification) and the
  * card reader's felicalib.dll, which these machines don't have: one library, linked under the three
  * names so that they share this state. The card is $STUB_DIR/card; $STUB_DIR/events is taken at each
- * felica_polling (see the README).
+ * felica_polling (see the README), and what the hooks did is printed and added to $STUB_DIR/output.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -99,24 +99,33 @@ static void take_events(void)
     snprintf(taken, sizeof taken, "%s.taken", path);
     if (rename(path, taken) != 0)
         return;
-    FILE *f = fopen(taken, "r");
+    snprintf(path, sizeof path, "%s/output", dir ? dir : ".");
+    FILE *f = fopen(taken, "r"), *out = fopen(path, "a");
     while (f && fgets(line, sizeof line, f)) {
         long extra = 0;
+        const char *verdict;
         if (sscanf(line, "%15s %31s %li", kind, arg, &extra) < 2)
             continue;
         long value = strtol(arg, NULL, 0);
         if (strcmp(kind, "key") == 0) {
             KBDLLHOOKSTRUCT k = { .vkCode = (uint32_t)value };
-            printf("key %s %s\n", arg, call_hooks(WH_KEYBOARD_LL, WM_KEYDOWN, &k));
+            verdict = call_hooks(WH_KEYBOARD_LL, WM_KEYDOWN, &k);
         } else if (strcmp(kind, "mouse") == 0) {
             MSLLHOOKSTRUCT m = { .mouseData = (uint32_t)extra << 16 };
-            printf("mouse %s %s\n", arg, call_hooks(WH_MOUSE_LL, value, &m));
-        } else if (strcmp(kind, "session") == 0) {
-            send_session(value);
+            verdict = call_hooks(WH_MOUSE_LL, value, &m);
+        } else {
+            if (strcmp(kind, "session") == 0)
+                send_session(value);
+            continue;
         }
+        printf("%s %s %s\n", kind, arg, verdict);
+        if (out)
+            fprintf(out, "%s %s %s\n", kind, arg, verdict);
     }
     if (f)
         fclose(f);
+    if (out)
+        fclose(out);
     remove(taken);
     fflush(stdout);
 }

@@ -39,6 +39,7 @@ namespace Security.Tests
         public MainTests( )
         {
             File.Delete( Path.Combine( stubDir, "events" ) );
+            File.Delete( Path.Combine( stubDir, "output" ) );
             Card( null );
         }
 
@@ -98,6 +99,11 @@ namespace Security.Tests
             typeof( Main ).GetMethod( "tmr_Tick", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( main, new object[ ] { null, EventArgs.Empty } );
         }
 
+        private static string Output
+        {
+            get { return File.ReadAllText( Path.Combine( stubDir, "output" ) ); }
+        }
+
         private T Field<T>( object form, string name )
         {
             return ( T )form.GetType( ).GetField( name, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( form );
@@ -143,6 +149,7 @@ namespace Security.Tests
 
             Tick( "key 65" );
 
+            Assert.Equal( "key 65 blocked\n", Output );
             Assert.True( Prompt.Visible );
             Assert.Equal( "登録済みカードをかざしてください。", Prompt.Message );
         }
@@ -153,6 +160,7 @@ namespace Security.Tests
             Start( );
 
             Tick( "mouse 0x200\nmouse 0x202\nmouse 0x20A" );
+            Assert.Equal( "mouse 0x200 blocked\nmouse 0x202 blocked\nmouse 0x20A blocked\n", Output );
             Assert.False( Prompt.Visible );
 
             Tick( "mouse 0x20B 1" );
@@ -217,6 +225,8 @@ namespace Security.Tests
             Assert.Equal( InputMonitoringState.RegistedCardPINWatch, State );
             Assert.True( PINScreen.Visible );
             Assert.True( KeyboardHookForPINWait.IsHooking && !KeyboardHook.IsHooking && !MouseHook.IsHooking );
+            Tick( "key 65" );
+            Assert.Equal( "key 65 passed\n", Output );
 
             EnterPIN( "1234" );
             Tick( );
