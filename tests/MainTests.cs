@@ -111,12 +111,12 @@ namespace Security.Tests
 
         private CardWaiting Prompt
         {
-            get { return Field<CardWaiting>( main, "c" ); }
+            get { return Field<CardWaiting>( main, "cardWaiting" ); }
         }
 
         private PINWaiting PINScreen
         {
-            get { return Field<PINWaiting>( main, "p" ); }
+            get { return Field<PINWaiting>( main, "pinWaiting" ); }
         }
 
         private static InputMonitoringState State

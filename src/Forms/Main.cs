@@ -22,8 +22,8 @@ namespace OctpassInputIgnore.Forms
 
         public event Action<WM_WTSESSION_CHANGE_WparamEnum> WTSessionChange;
 
-        private CardWaiting c;
-        private PINWaiting p;
+        private CardWaiting cardWaiting;
+        private PINWaiting pinWaiting;
 
         private int hookCount;
         private Misc.UserTable.Entry currentUser;
@@ -40,15 +40,15 @@ namespace OctpassInputIgnore.Forms
             hookCount = 1;
 
             int removeToLock = Registory.GetRemoveToLock( );
-            // When the setting is not 1, c, p, the hooks and the timer are left unset.
-            // Main_FormClosing checks c and p for null for this reason.
+            // When the setting is not 1, cardWaiting, pinWaiting, the hooks and the timer are left unset.
+            // Main_FormClosing checks cardWaiting and pinWaiting for null for this reason.
             if ( removeToLock != 1 )
             {
                 return;
             }
 
-            c = new CardWaiting( );
-            p = new PINWaiting( );
+            cardWaiting = new CardWaiting( );
+            pinWaiting = new PINWaiting( );
 
             currentUser = new Misc.UserTable.Entry( );
             log = new CSV.Entry( System.Environment.MachineName );
@@ -225,8 +225,8 @@ namespace OctpassInputIgnore.Forms
         {
             if ( state == InputMonitoringState.AdminMaintenance )
             {
-                c.Visible = false;
-                p.Visible = false;
+                cardWaiting.Visible = false;
+                pinWaiting.Visible = false;
             }
             else if ( state == InputMonitoringState.NoCardWatch ||
                 state == InputMonitoringState.NotRegistedCardWatch ||
@@ -237,67 +237,67 @@ namespace OctpassInputIgnore.Forms
                 // method never clears it.
                 if ( isForce )
                 {
-                    c.Force = isForce;
-                    c.Visible = true;
+                    cardWaiting.Force = isForce;
+                    cardWaiting.Visible = true;
                 }
 
                 // Without forcing, the card prompt appears on its own for the error and other-user
                 // states. NoCardWatch shows the prompt only after input.
-                if ( !c.Force )
+                if ( !cardWaiting.Force )
                 {
                     if ( state == InputMonitoringState.NotRegistedCardWatch ||
                         state == InputMonitoringState.RegistedNotLoginUserCardWatch1 ||
                         state == InputMonitoringState.RegistedNotLoginUserCardWatch2 )
                     {
-                        c.Visible = true;
+                        cardWaiting.Visible = true;
                     }
                 }
 
-                if ( c.Visible )
+                if ( cardWaiting.Visible )
                 {
                     // RegistedNotLoginUserCardWatch2 leaves whatever message is already set.
                     if ( state == InputMonitoringState.NoCardWatch )
                     {
-                        c.Message = "登録済みカードをかざしてください。";
+                        cardWaiting.Message = "登録済みカードをかざしてください。";
                     }
                     else if ( state == InputMonitoringState.NotRegistedCardWatch )
                     {
-                        c.Message = "未登録カードです。";
+                        cardWaiting.Message = "未登録カードです。";
                     }
                     else if ( state == InputMonitoringState.RegistedNotLoginUserCardWatch1 )
                     {
-                        c.Message = "ログイン中ユーザの登録済みカードをかざしてください。";
+                        cardWaiting.Message = "ログイン中ユーザの登録済みカードをかざしてください。";
                     }
                 }
 
                 // The PIN prompt is hidden whenever a card prompt state is active.
-                p.Visible = false;
+                pinWaiting.Visible = false;
             }
             else if ( state == InputMonitoringState.RegistedCardPINWatch ||
                 state == InputMonitoringState.RegistedCardNotRegistedPINWatch )
             {
-                c.Visible = false;
-                p.Visible = true;
+                cardWaiting.Visible = false;
+                pinWaiting.Visible = true;
             }
             else if ( Const.AllowInputState.Contains( state ) )
             {
-                c.Visible = false;
-                p.Visible = false;
+                cardWaiting.Visible = false;
+                pinWaiting.Visible = false;
             }
             else if ( state == InputMonitoringState.RDPConnectTrying )
             {
-                c.Visible = false;
-                p.Visible = false;
+                cardWaiting.Visible = false;
+                pinWaiting.Visible = false;
             }
             else if ( state == InputMonitoringState.WindowsLock )
             {
-                c.Visible = false;
-                p.Visible = false;
+                cardWaiting.Visible = false;
+                pinWaiting.Visible = false;
             }
             else if ( state == InputMonitoringState.ForceEnd )
             {
-                c.Visible = false;
-                p.Visible = false;
+                cardWaiting.Visible = false;
+                pinWaiting.Visible = false;
             }
         }
 
@@ -311,8 +311,8 @@ namespace OctpassInputIgnore.Forms
             int removeToLock = Registory.GetRemoveToLock( );
             if ( removeToLock != 1 )
             {
-                c.Visible = false;
-                p.Visible = false;
+                cardWaiting.Visible = false;
+                pinWaiting.Visible = false;
 
                 KeyboardHook.Stop( );
                 KeyboardHookForPINWait.Stop( );
@@ -415,17 +415,17 @@ namespace OctpassInputIgnore.Forms
             KeyboardHookForPINWait.Stop( );
             MouseHook.Stop( );
 
-            // c and p are null when the constructor returned early.
-            if ( c != null )
+            // cardWaiting and pinWaiting are null when the constructor returned early.
+            if ( cardWaiting != null )
             {
-                c.Close( );
-                c.Dispose( );
+                cardWaiting.Close( );
+                cardWaiting.Dispose( );
             }
 
-            if ( p != null )
+            if ( pinWaiting != null )
             {
-                p.Close( );
-                p.Dispose( );
+                pinWaiting.Close( );
+                pinWaiting.Dispose( );
             }
 
             currentUser = null;
