@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using OctpassInputIgnore.Forms;
 using OctpassInputIgnore.Misc;
-using System.Security.Cryptography;
 using System.Threading;
 
 namespace OctpassInputIgnore
