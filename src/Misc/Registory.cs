@@ -61,7 +61,7 @@ namespace OctpassInputIgnore.Misc
         /// </summary>
         public static byte[ ] GetDevice01( )
         {
-            byte[ ] wbin = null;
+            byte[ ] result = null;
 
             RegistryKey registoryKey = Registry.LocalMachine.OpenSubKey( REGISTORY_ENTRY, writable: false );
             if ( registoryKey != null )
@@ -69,13 +69,13 @@ namespace OctpassInputIgnore.Misc
                 object obj = registoryKey.GetValue( "device01" );
                 if ( obj != null )
                 {
-                    wbin = ( byte[ ] )obj;
+                    result = ( byte[ ] )obj;
                 }
 
                 registoryKey.Close( );
             }
 
-            return wbin;
+            return result;
         }
     }
 }
