@@ -25,7 +25,7 @@ namespace OctpassInputIgnore.Forms
         private PINWaiting pinWaiting;
 
         private int hookCount;
-        private Misc.UserTable.Entry currentUser;
+        private UserTable.Entry currentUser;
         private CSV.Entry log;
 
         private InputMonitoringState beforeState;
@@ -49,8 +49,8 @@ namespace OctpassInputIgnore.Forms
             cardWaiting = new CardWaiting( );
             pinWaiting = new PINWaiting( );
 
-            currentUser = new Misc.UserTable.Entry( );
-            log = new CSV.Entry( System.Environment.MachineName );
+            currentUser = new UserTable.Entry( );
+            log = new CSV.Entry( Environment.MachineName );
 
             // 初期化
             Context.GetInstance( ).Initialize( Application.ExecutablePath, Environment.UserName, Environment.MachineName, Environment.UserDomainName );
@@ -477,7 +477,7 @@ namespace OctpassInputIgnore.Forms
             if ( hookCount > 20 )
             {
                 hookCount = 1;
-                System.GC.Collect( );
+                GC.Collect( );
             }
         }
     }
